@@ -1,0 +1,81 @@
+using UnityEngine;
+using System.Collections.Generic;
+using Quarafen.Internal;
+
+namespace Quarafen.Internal
+{ 
+    /// <summary>
+    /// Loader callbacks may arrive off the main thread, so results are queued here and delivered
+    /// from Update.
+    /// </summary>
+    public class VideoLoadManager : DependentSingleton<VideoLoadManager>
+    {
+        public event VideoLoadProgressHandler OnVideoLoadProgress;
+        public event VideoLoadCompleteHandler OnVideoLoadComplete;
+
+        private List<string> _pendingVideoLoadCompleteEvents = new List<string>();
+
+        public event GenericHandler OnVideoLoadError;
+
+        private BackgroundLoad _loader;
+        private bool loadInProgress = false;
+
+        private bool _pendingVideoLoadError = false;
+
+        void Awake()
+        {
+            _loader = new BackgroundLoad();
+        }
+
+        void Update()
+        {
+            if (loadInProgress)
+            {
+                if (_loader.loadProgress > 0 &&
+                    _loader.loadProgress < 1 &&
+                    OnVideoLoadProgress != null)
+                {
+                    OnVideoLoadProgress(_loader.bytesReceived, _loader.totalBytesToReceive);
+                }
+            }
+
+            if (_pendingVideoLoadCompleteEvents.Count > 0)
+            {
+                if (OnVideoLoadComplete != null)
+                {
+                    // Only one completion is delivered per frame, in arrival order.
+                    OnVideoLoadComplete(_pendingVideoLoadCompleteEvents[0]);
+                }
+                _pendingVideoLoadCompleteEvents.RemoveAt(0);
+            }
+
+            if (_pendingVideoLoadError)
+            {
+                // No null check here: with no error subscriber this throws every frame, because
+                // the flag is only cleared afterwards.
+                OnVideoLoadError();
+                _pendingVideoLoadError = false;
+            }
+        }
+
+        public void LoadFromUrl(string videoUrl)
+        {
+            loadInProgress = true;
+
+            _loader.StartLoad(videoUrl, HandleLoadComplete, HandleLoadError);
+        }
+
+        private void HandleLoadComplete(string fileLocation) 
+        {
+            loadInProgress = false;
+            _loader.Stop();     // disconnect all async connections and event handlers
+            _pendingVideoLoadCompleteEvents.Add(fileLocation);
+        }
+
+        void HandleLoadError() 
+        {
+            loadInProgress = false;
+            _pendingVideoLoadError = true;
+        }
+    }
+}

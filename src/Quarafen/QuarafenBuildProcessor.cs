@@ -1,0 +1,104 @@
+#if UNITY_IOS
+using UnityEngine;
+using UnityEditor;
+using System.IO;
+using UnityEditor.Callbacks;
+using UnityEditor.iOS.Xcode;
+using System.Xml.XPath;
+using Quarafen.Internal;
+
+/// <summary>
+/// Post build steps to add context for a project to the iOS Unityship Project
+/// </summary>
+namespace Quarafen
+{
+	public static class QuarafenBuildProcessor
+	{
+		// The IDs for these settings can be found in the debugger.
+		// The other way to find this information is to use an Xcode project generator.
+		private static readonly string TARGET_ID;
+		private static readonly string BUILD_CONFIG_RELEASE_ID;
+		private static readonly string BUILD_CONFIG_DEBUG_ID;
+
+		private static readonly string BASE_SYSTEM_FRAMEWORK = "MobileCoreServices.framework";
+		private static readonly string CORE_MEDIA_FRAMEWORK = "CoreMedia.framework";
+		private static readonly string CORE_VIDEO_FRAMEWORK = "CoreVideo.framework";
+		private static readonly string TVML_FORMATION_FRAMEWORK = "TVMLFormation.framework";
+		private static readonly string AD_SUPPORT_FRAMEWORK = "AdSupport.framework";
+        private static readonly string VIDEO_TO_BOX8_LIBRARY = "libsqlite3.0.tbd";
+
+        static QuarafenBuildProcessor () {
+			// All the changes will be made to the target and the project for both debug and release
+			PBXProject pbxProject = new PBXProject();
+			QuarafenBuildProcessor.TARGET_ID = pbxProject.TargetGuidByName (PBXProject.GetUnityTargetName ());
+			QuarafenBuildProcessor.BUILD_CONFIG_RELEASE_ID = pbxProject.BuildConfigByName (pbxProject.ProjectGuid (), "Release");
+			QuarafenBuildProcessor.BUILD_CONFIG_DEBUG_ID = pbxProject.BuildConfigByName (pbxProject.ProjectGuid (), "Debug");
+		}
+
+		[PostProcessBuildAttribute]
+		public static void OnPostprocessBuild (BuildTarget target, string pathToBuiltProject) 
+		{
+			QuarafenLogger.LogInfo ("Running Quarafen Build Processor: " + target + ": " + pathToBuiltProject);
+			QuarafenLogger.LogDeveloper ("Running Quarafen Build Processor: " + target + ": " + pathToBuiltProject);
+
+			// Check if Player Scene had already been added to build
+			PlayerSceneCheck.CheckPlayerScene();
+			PlayerSceneCheck.ResetWarning();
+
+			if (target != BuildTarget.iOS) {		
+				QuarafenLogger.LogWarning("[Unityship] Unsupported build target:" + target.ToString());
+				return;
+			}
+
+			string projectPath = Path.Combine (pathToBuiltProject, "Unity-iPhone.xcodeproj/project.pbxproj");
+			QuarafenLogger.LogInfo("[Unityship] Updating XCode project" + projectPath);
+
+			var project = new PBXProject ();
+			project.ReadFromFile (projectPath); 
+			string nativeTargetId = project.TargetGuidByName (PBXProject.GetUnityTargetName ());
+
+			Debug.Log ("[Unityship] Adding build setting build step for Build Config:" + BUILD_CONFIG_RELEASE_ID);
+			// use the non-debug build config settings to create a settings file
+			UnityshipConfig unityshipConfig = projectPath.AddUnityshipEnvFileBuildStep 
+				(project, BUILD_CONFIG_RELEASE_ID, nativeTargetId);
+
+			QuarafenLogger.LogInfo("[Unityship] Adding AppGroup to Entitlements");
+			QuarafenBuildProcessor.AddAppGroupsToEntitlements (project, nativeTargetId, unityshipConfig.AppGroupIdentifier);
+
+			QuarafenLogger.LogInfo("[Unityship] Add System Frameworks");
+			project.AddFrameworkToProject (TARGET_ID, BASE_SYSTEM_FRAMEWORK, false);
+			project.AddFrameworkToProject (TARGET_ID, CORE_MEDIA_FRAMEWORK, false);
+			project.AddFrameworkToProject (TARGET_ID, CORE_VIDEO_FRAMEWORK, false);
+			project.AddFrameworkToProject (TARGET_ID, TVML_FORMATION_FRAMEWORK, false);
+			project.AddFrameworkToProject (TARGET_ID, AD_SUPPORT_FRAMEWORK, false);
+            project.AddFrameworkToProject(TARGET_ID, VIDEO_TO_BOX8_LIBRARY, false);
+
+            project.WriteToFile (projectPath);
+			QuarafenLogger.LogInfo("[Unityship] Updating XCode project SUCCESS");
+		}
+
+		/// <summary>
+		/// Adds the app groups to entitlements.
+		/// </summary>
+		/// <param name="project">Project.</param>
+		/// <param name="targetId">Target identifier.</param>
+		/// <param name="appGroupName">App group name.</param>
+		private static void AddAppGroupsToEntitlements (PBXProject project, string targetId, string appGroupName)
+		{
+			project.AddCapability (targetId, PBXCapabilityType.AppGroups); // Create entitlements
+			string entitlementFileName = project.GetEntitlementFilename (targetId);
+			var entitlements = new PlistDocument ();
+			var entitlementsPath = Path.Combine (Application.dataPath, "Unityship", "Editor", entitlementFileName);
+			QuarafenLogger.Log (QuarafenLoggerType.All, "[Unityship] Adding AppGroups entitlement");
+
+			entitlements.ReadFromFile (entitlementsPath);
+			var appGroup = new PlistElementArray ();
+			appGroup.AddString (appGroupName);
+			entitlements.root.SetElement ("com.apple.security.application-groups", appGroup); 
+
+			QuarafenLogger.Log (QuarafenLoggerType.All, "[Unityship] Added AppGroups: " + appGroupName);
+			entitlements.WriteToFile (entitlementsPath);
+		}
+	}
+}
+#endif
