@@ -40,7 +40,7 @@ namespace Quarafen.Interface
 
 			// An unloaded manager is started, and then the placement waits for its state events
 			// like a loading manager would.
-			if (AdManager.Instance.currentState == AdManager.AdManagerState.Unloaded) 
+			if (AdManager.Instance.currentState == AdManager.AdManagerState.Uninitialized) 
 			{
 				AdManager.Instance.Initialize();
 			} 

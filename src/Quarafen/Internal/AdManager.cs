@@ -567,7 +567,7 @@ namespace Quarafen.Internal
             Instance.sceneObject3dPlacmenets = new List<Transform>();
         }
 
-        private void OnApplicationPause(bool pauseStatus)
+        internal void OnApplicationPause(bool pauseStatus)
         {
             // No need to test for currentState == STATE_UNINITIALIZED because the remote connection manager doesn't
             // exist at the time when this SDK is imported into the Unity environment.
@@ -584,7 +584,7 @@ namespace Quarafen.Internal
             }
         }
 
-        private void OnApplicationQuit()
+        internal void OnApplicationQuit()
         {
             // No need to test for currentState == STATE_UNINITIALIZED because the remote connection manager doesn't
             // exist at the time when this SDK is imported into the Unity environment.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Quarafen.Internal
 {
@@ -48,10 +49,19 @@ namespace Quarafen.Internal
 
 		private static void ShowWarning()
 		{
+			QuarafenLogger.LogWarning("The scene QuarafenPlayer is not in the build settings. Add it so that interstitial ads can play.");
+			PlayerPrefs.SetInt(warningShownKey, 1);
 		}
 
 		private static bool CheckBuildSettings(string targetScene)
 		{
+			for (int i = 0; i < SceneManager.sceneCountInBuildSettings; i++)
+			{
+				if (System.IO.Path.GetFileNameWithoutExtension(SceneUtility.GetScenePathByBuildIndex(i)) == targetScene)
+				{
+					return true;
+				}
+			}
             return false;
 		}
 	}

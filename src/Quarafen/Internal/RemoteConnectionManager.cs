@@ -60,6 +60,18 @@ namespace Quarafen.Internal
             }
         }
 
+        // This component lives on the persistent QuarafenSingleton object, so it hands the
+        // application's pause and quit on to the AdManager's session events.
+        private void OnApplicationPause(bool pauseStatus)
+        {
+            AdManager.Instance.OnApplicationPause(pauseStatus);
+        }
+
+        private void OnApplicationQuit()
+        {
+            AdManager.Instance.OnApplicationQuit();
+        }
+
         public IEnumerator LoadAppData()
         {
             string filePath = Application.streamingAssetsPath + "/Quarafen/QuarafenSettings.json";
@@ -211,9 +223,10 @@ namespace Quarafen.Internal
                     if (cachedAssets[urlMd5] == null)
                     {
                         prefab = null;
-                        // These early exits clear the gate but never invoke the callback, so
-                        // callers get no notice of failure.
+                        // These early exits clear the gate and report the failure with a null
+                        // prefab.
                         loadFromCacheCoroutine = null;
+                        callback(null);
                         yield break;
                     }
                     else
@@ -235,6 +248,7 @@ namespace Quarafen.Internal
                 {
                     QuarafenLogger.LogWarning("Error while downloading: " + www.error);
                     loadFromCacheCoroutine = null;
+                    callback(null);
                     yield break;
                 }
             }
@@ -492,7 +506,7 @@ namespace Quarafen.Internal
             placementId = null;
             parseError = string.Empty;
 
-            Placement placementJson = JsonUtility.FromJson<Placement>(jsonText);
+            QuarafenJson.Placement placementJson = JsonUtility.FromJson<QuarafenJson.Placement>(jsonText);
             // A missing id aborts before any other field is read; a payload carrying a message is
             // a server-side rejection and also fails.
             if (placementJson.id != null)
