@@ -14,7 +14,8 @@ namespace TeamUtility.IO
 {
     public enum PlayerID { One, Two, Three, Four }
 
-    /// <summary>One named input: negative and positive keys, and a raw joystick axis.</summary>
+    /// <summary>One named input: negative and positive keys, and a raw joystick axis. As a gamepad's raw
+    /// vertical axis, Vertical is positive toward the player (down), so its up keys are negative.</summary>
     public class AxisConfiguration
     {
         public string name;
@@ -40,7 +41,7 @@ namespace TeamUtility.IO
         static List<AxisConfiguration> Defaults() => new List<AxisConfiguration>
         {
             new AxisConfiguration { name = "Horizontal", positive = KeyCode.D, negative = KeyCode.A, altPositive = KeyCode.RightArrow, altNegative = KeyCode.LeftArrow, joystickAxis = "joystick 1 axis 0" },
-            new AxisConfiguration { name = "Vertical", positive = KeyCode.W, negative = KeyCode.S, altPositive = KeyCode.UpArrow, altNegative = KeyCode.DownArrow, joystickAxis = "joystick 1 axis 1" },
+            new AxisConfiguration { name = "Vertical", positive = KeyCode.S, negative = KeyCode.W, altPositive = KeyCode.DownArrow, altNegative = KeyCode.UpArrow, joystickAxis = "joystick 1 axis 1" },
             new AxisConfiguration { name = "Interact", positive = KeyCode.E, altPositive = KeyCode.JoystickButton0 },
         };
 

@@ -60,8 +60,9 @@ namespace UnityEngine
                 near = Math.Max(near, Math.Min(t1, t2));
                 far = Math.Min(far, Math.Max(t1, t2));
             }
-            if (far < Math.Max(near, 0)) return false;
-            distance = Math.Max(near, 0);
+            // As Unity: a ray that starts inside a collider does not hit it.
+            if (near < 0 || far < near) return false;
+            distance = near;
             return true;
         }
     }
