@@ -56,8 +56,10 @@ namespace UnityEngine.Networking
                         var attr = field.GetCustomAttribute<SyncVarAttribute>();
                         if (attr == null) continue;
                         object value = field.GetValue(source);
-                        if (sent.TryGetValue((source, field), out object last) && Equals(last, value)) continue;
+                        bool known = sent.TryGetValue((source, field), out object last);
                         sent[(source, field)] = value;
+                        // As UNet: the copies spawn with the initial state, and hooks run only for changes.
+                        if (!known || Equals(last, value)) continue;
                         foreach (GameObject copy in player.Value.Where(c => c != null))
                         {
                             var target = (NetworkBehaviour)copy.GetComponent(source.GetType());
