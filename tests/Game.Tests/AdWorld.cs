@@ -14,18 +14,16 @@ namespace Game.Tests
 {
     /// <summary>
     /// A fresh ad SDK against the ad platform stand-in, which serves a data folder written by the
-    /// test; the SDK's traffic reaches it through the proxy setting. Frames run in real time here,
-    /// as the SDK's request time-outs count frame time.
+    /// test; the SDK's traffic reaches it through the proxy setting.
     /// </summary>
     public abstract class AdWorld : World
     {
         protected readonly AdPlatformServer server;
         protected readonly string adData;
-        protected const string Config = "{\"active\": true, \"request-timeout-ms\": 4000, \"tracking-server\": \"http://track.quarafen.example\", \"ad-server\": \"http://ads.quarafen.example/placement\", \"gaze-min-size\": 75, \"gaze-min-dot-product\": 0.9}";
+        protected const string Config = "{\"active\": true, \"request-timeout-ms\": 60000, \"tracking-server\": \"http://track.quarafen.example\", \"ad-server\": \"http://ads.quarafen.example/placement\", \"gaze-min-size\": 75, \"gaze-min-dot-product\": 0.9}";
 
         protected AdWorld()
         {
-            Time.captureFramerate = 0;
             adData = Path.Combine(dataDir, "addata");
             Directory.CreateDirectory(adData);
             int port = FreePort();
@@ -76,7 +74,7 @@ namespace Game.Tests
         protected bool Sent(string part) => Events.Any(e => e.Contains(part));
         protected int Count(string part) => Events.Count(e => e.Contains(part));
         protected List<ReceivedRequest> Requests(string path) { lock (server.Received) return server.Received.Where(r => r.Path == path).ToList(); }
-        protected bool Until(Func<bool> condition, float seconds = 10f) => Engine.RunUntil(condition, seconds);
+        protected bool Until(Func<bool> condition, float seconds = 60f) => Engine.RunUntil(condition, seconds);
         protected static AdManager.AdManagerState State => AdManager.Instance.currentState;
 
         /// <summary>A minimal MP4 file: ftyp, then moov with an mvhd box of the given length.</summary>

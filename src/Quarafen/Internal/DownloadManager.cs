@@ -156,12 +156,12 @@ namespace Quarafen.Internal
 			byte[] fileBytes = args.Result;
 			string filePath = null;
 
-			// An empty body is reported as an error, yet completeCallback still runs below with a
-			// null path.
+			// An empty body is reported as an error, like a failed download.
 			if( fileBytes.Length == 0 )
 			{
 				QuarafenLogger.LogError("File downloaded with no data.");
 				_errorCallback();
+				return;
 			}
 			else {
 				filePath = FileManager.WriteAdToFile( _assetMd5, fileBytes, _errorCallback );
@@ -170,7 +170,7 @@ namespace Quarafen.Internal
 			_client.DownloadProgressChanged -= HandleProgressChanged;
 			_client.DownloadDataCompleted -= HandleFileDownloadComplete;
 
-			// Also reached after the empty-body error, so callers must accept a null filePath.
+			// filePath is null when writing the file failed.
 			_completeCallback( filePath );
 		}
 
