@@ -45,7 +45,7 @@ namespace AdServer
                 TcpClient client;
                 try { client = listener.AcceptTcpClient(); }
                 catch (Exception) { return; }
-                ThreadPool.QueueUserWorkItem(_ => { using (client) try { Answer(client.GetStream()); } catch (IOException) { } });
+                new Thread(() => { using (client) try { Answer(client.GetStream()); } catch (Exception e) { Console.Error.WriteLine("AdServer: " + e); } }) { IsBackground = true }.Start();
             }
         }
 
@@ -59,7 +59,7 @@ namespace AdServer
         void Answer(Stream stream)
         {
             string[] start = ReadLine(stream).Split(' ');
-            if (start.Length < 3) return;
+            if (start.Length < 3) { Console.Error.WriteLine("AdServer: bad request line " + string.Join(" ", start)); return; }
             var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             for (string line = ReadLine(stream); line.Length > 0; line = ReadLine(stream))
                 headers[line.Substring(0, Math.Max(0, line.IndexOf(':')))] = line.Substring(line.IndexOf(':') + 1).Trim();
@@ -102,7 +102,10 @@ namespace AdServer
 
         void Log(string line)
         {
-            lock (gate) File.AppendAllText(EventsLog, line.Replace("\n", " ") + Environment.NewLine);
+            byte[] bytes = Encoding.UTF8.GetBytes(line.Replace("\n", " ") + Environment.NewLine);
+            lock (gate)
+                using (var log = new FileStream(EventsLog, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
+                    log.Write(bytes, 0, bytes.Length);
         }
 
         public void Dispose() => listener.Stop();

@@ -31,10 +31,13 @@ namespace UnityEngine
 
         public WWW(string url) : this(url, null, null) { }
 
+        // Unity's own HTTP stack has no per-host connection limit.
+        static WWW() { ServicePointManager.DefaultConnectionLimit = 64; }
+
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
-            ThreadPool.QueueUserWorkItem(_ => Fetch(postData, headers));
+            new Thread(() => Fetch(postData, headers)) { IsBackground = true }.Start();
         }
 
         public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url);
@@ -52,6 +55,7 @@ namespace UnityEngine
                 }
                 var request = (HttpWebRequest)WebRequest.Create(url);
                 request.Method = postData != null ? "POST" : "GET";
+                request.KeepAlive = false;
                 if (headers != null)
                     foreach (var h in headers)
                     {

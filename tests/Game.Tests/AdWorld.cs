@@ -70,7 +70,15 @@ namespace Game.Tests
             File.WriteAllBytes(file, bytes);
         }
 
-        protected string[] Events => File.Exists(server.EventsLog) ? File.ReadAllLines(server.EventsLog) : new string[0];
+        protected string[] Events
+        {
+            get
+            {
+                if (!File.Exists(server.EventsLog)) return new string[0];
+                using (var reader = new StreamReader(new FileStream(server.EventsLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    return reader.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            }
+        }
         protected bool Sent(string part) => Events.Any(e => e.Contains(part));
         protected int Count(string part) => Events.Count(e => e.Contains(part));
         protected List<ReceivedRequest> Requests(string path) { lock (server.Received) return server.Received.Where(r => r.Path == path).ToList(); }

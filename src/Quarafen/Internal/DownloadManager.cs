@@ -112,6 +112,10 @@ namespace Quarafen.Internal
 				// instance reuses a disposed WebClient.
 				_client.Dispose();
 			}
+			catch (ThreadAbortException)
+			{
+				// Stop aborts this thread once the download has been handed on; that is no error.
+			}
 			catch (Exception exc)
 			{
 				QuarafenLogger.LogError( "Error in NetLoad: " + exc.Message );
