@@ -126,11 +126,19 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
+            // Objects switched off below this one are left out; this one counts whatever its own state.
             var found = new List<T>();
-            foreach (GameObject go in transform.Hierarchy().Select(t => t.gameObject))
-                if (includeInactive || go.activeInHierarchy || go.isAsset)
-                    found.AddRange(go.components.Where(c => !c.destroyed).OfType<T>());
+            foreach (Transform t in transform.Hierarchy())
+                if (includeInactive || ActiveBelow(t))
+                    found.AddRange(t.gameObject.components.Where(c => !c.destroyed).OfType<T>());
             return found.ToArray();
+        }
+
+        bool ActiveBelow(Transform t)
+        {
+            for (; t != transform; t = t.parent)
+                if (!t.gameObject.activeSelf) return false;
+            return true;
         }
 
         internal static GameObject CloneHierarchy(GameObject source)
@@ -150,7 +158,7 @@ namespace UnityEngine
                 tag = source.tag, layer = source.layer, _active = source._active
             };
             map[source] = copy;
-            copy.transform.CopyFrom(source.transform);
+            copy.transform.CopyPose(source.transform);
             if (parent != null) copy.transform.SetParentRaw(parent);
             map[source.transform] = copy.transform;
             foreach (Component c in source.components)
@@ -271,11 +279,17 @@ namespace UnityEngine
         [NonSerialized] Transform _parent;
         [NonSerialized] internal readonly List<Transform> children = new List<Transform>();
 
-        internal void CopyFrom(Transform t)
+        internal void CopyPose(Transform t)
         {
             _localPosition = t._localPosition;
             _localRotation = t._localRotation;
             _localScale = t._localScale;
+        }
+
+        /// <summary>Takes the place of another transform, as a RectTransform replaces a Transform.</summary>
+        internal void CopyFrom(Transform t)
+        {
+            CopyPose(t);
             if (t._parent != null) SetParentRaw(t._parent);
             foreach (Transform c in t.children.ToList()) c.SetParentRaw(this);
             if (t._parent != null) t.SetParentRaw(null);
@@ -308,6 +322,7 @@ namespace UnityEngine
         public Transform root => _parent == null ? this : _parent.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
+        public bool IsChildOf(Transform other) => this == other || (_parent != null && _parent.IsChildOf(other));
         public Transform Find(string n) => children.FirstOrDefault(c => c.gameObject.name == n);
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 

@@ -229,10 +229,11 @@ namespace Quarafen.Internal {
             
             // Check blocking
             RaycastHit hit;
-            // The ray is cut at the tracker's distance; the first collider hit must be the target,
-            // so anything between camera and slot blocks the gaze.
+            // The ray is cut at the tracker's distance; the first collider hit must be the target or
+            // the model's mesh under it that carries the collider, so anything between camera and
+            // slot blocks the gaze.
             if (Physics.Raycast(Camera.main.transform.position, transform.position - Camera.main.transform.position, out hit, distance)) {
-				if (hit.collider.gameObject == target) {
+				if (hit.collider.transform.IsChildOf(target.transform)) {
 					return true;
 				}
 				return false;
