@@ -69,7 +69,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public bool activeSelf => _active;
         public bool activeInHierarchy => _active && !destroyed && (transform.parent == null ? !isAsset : transform.parent.gameObject.activeInHierarchy);
-        public bool active { get => activeInHierarchy; set => SetActive(value); }
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, Engine.creatingAssets) { }
@@ -217,7 +216,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
-        public bool CompareTag(string t) => tag == t;
     }
 
     public class Behaviour : Component
@@ -234,7 +232,6 @@ namespace UnityEngine
                     Engine.Send(this, value ? "OnEnable" : "OnDisable");
             }
         }
-        public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -266,9 +263,6 @@ namespace UnityEngine
             foreach (Coroutine co in coroutines) co.stopped = true;
             coroutines.Clear();
         }
-
-        public void Invoke(string methodName, float time) => Engine.Send(this, methodName);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class Transform : Component, IEnumerable
@@ -363,7 +357,6 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 InverseTransformPoint(Vector3 p) => Vector3.Scale(Inverse(lossyScale), Quaternion.Inverse(rotation) * (p - position));
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformVector(Vector3 v) => Vector3.Scale(Inverse(lossyScale), Quaternion.Inverse(rotation) * v);
 
         public void Translate(Vector3 translation) => position += rotation * translation;

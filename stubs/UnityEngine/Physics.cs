@@ -152,7 +152,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     public class Shader : Object
@@ -188,7 +187,6 @@ namespace UnityEngine
         bool _instanced;
         public bool enabled { get; set; } = true;
         public Material sharedMaterial { get => _shared[0]; set => _shared[0] = value; }
-        public Material[] sharedMaterials { get => _shared; set => _shared = value; }
 
         /// <summary>As Unity: the first read gives this renderer its own copies of its materials.</summary>
         public Material[] materials
