@@ -101,9 +101,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Playing_reports_impression_and_quartiles_then_frees_the_unit_and_returns()
+        public void Playing_a_360_video_reports_impression_and_quartiles_then_frees_the_unit_and_returns()
         {
-            Scenes(Flat.Replace(",\"clickthroughUrl\":\"http://sponsor.example/\"", ""));
+            Scenes(Flat.Replace(",\"clickthroughUrl\":\"http://sponsor.example/\"", "").Replace("video2d", "video3d"));
             Assert.True(Until(() => placement.VideoIsReady));
             InterstitialAdUnit unit = AdManager.Instance.activeInterstitialAdUnits[0];
             Serve("placements/menu-video.json", Flat.Replace("ad.mp4", "next.mp4"));
@@ -111,6 +111,8 @@ namespace Game.Tests
             placement.PlayVideo();
             Engine.Frame();
             Assert.Equal("QuarafenPlayer", SceneManager.GetActiveScene().name);
+            Engine.Frame();
+            Assert.Equal("Player360(Clone)", ((MoviePlayer)Object.FindObjectOfType(typeof(MoviePlayer))).name);
             Assert.True(Until(() => Sent("DisplayThirdQuartile")));
             Assert.True(Sent("/request {\"eventType\":\"Request\",\"placementId\":\"menu-video\""));
             Assert.True(Sent("\"eventType\":\"Impression\""));
