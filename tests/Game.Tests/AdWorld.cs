@@ -30,7 +30,7 @@ namespace Game.Tests
             server = new AdPlatformServer(port, adData);
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
             Application.streamingAssetsPath = Path.Combine(dataDir, "StreamingAssets");
-            WriteSettings("{\"apiKey\": \"key\", \"appId\": \"app\", \"verbosity\": \"Debug\", \"sandboxMode\": false}");
+            WriteSettings("{\"apiKey\": \"key\", \"appId\": \"app\", \"verbosity\": \"Info\", \"sandboxMode\": false}");
             Serve("key/app.json", Config);
 
             typeof(AdManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Activator.CreateInstance(typeof(AdManager), true));

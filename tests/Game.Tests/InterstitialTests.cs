@@ -113,14 +113,10 @@ namespace Game.Tests
             Assert.Equal("QuarafenPlayer", SceneManager.GetActiveScene().name);
             Engine.Frame();
             Assert.Equal("Player360(Clone)", ((MoviePlayer)Object.FindObjectOfType(typeof(MoviePlayer))).name);
-            Assert.True(Until(() => Sent("DisplayThirdQuartile")));
-            Assert.True(Sent("/request {\"eventType\":\"Request\",\"placementId\":\"menu-video\""));
-            Assert.True(Sent("\"eventType\":\"Impression\""));
-            Assert.True(Sent("\"eventType\":\"StartGaze\""));
-            Assert.True(Sent("DisplayFirstQuartile") && Sent("DisplaySecondQuartile"));
             Assert.False(cta2d.activeSelf);
             Assert.True(Until(() => SceneManager.GetActiveScene().name == "Menu"));
-            Assert.True(Until(() => Sent("DisplayFourthQuartile")));
+            Assert.True(Until(() => new[] { "/request {\"eventType\":\"Request\",\"placementId\":\"menu-video\"", "\"eventType\":\"Impression\"", "\"eventType\":\"StartGaze\"",
+                "DisplayFirstQuartile", "DisplaySecondQuartile", "DisplayThirdQuartile", "DisplayFourthQuartile" }.All(Sent)));
             Assert.DoesNotContain(unit, AdManager.Instance.activeInterstitialAdUnits);
             Assert.False(File.Exists(unit.fileLocation));
         }

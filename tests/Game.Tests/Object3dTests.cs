@@ -98,16 +98,19 @@ namespace Game.Tests
             Assert.False(Sent("EnterView"));
 
             Look(0);
+            float start = Time.time;
             Engine.Run(1f);
-            Assert.True(Until(() => Sent("StartGaze")));
+            Assert.True(Until(() => Sent("StartGaze") && Sent("EnterView") && Sent("\"eventType\":\"Impression\"") && Sent("\"Request\",\"placementId\":\"middle\"")));
+            Engine.Run(0.2f);
             Assert.Equal(1, Count("EnterView"));
             Assert.Equal(1, Count("\"eventType\":\"Impression\""));
             Assert.Equal(1, Count("\"Request\",\"placementId\":\"middle\""));
             Look(90);
+            float span = Time.time - start;
             Engine.Frame();
             Assert.True(Until(() => Sent("LeaveView") && Sent("EndGaze")));
             string leave = Events.First(e => e.Contains("LeaveView"));
-            Assert.InRange(float.Parse(leave.Substring(leave.IndexOf("timeMeasured\":") + 14).TrimEnd('}'), System.Globalization.CultureInfo.InvariantCulture), 0.9f, 1.1f);
+            Assert.InRange(float.Parse(leave.Substring(leave.IndexOf("timeMeasured\":") + 14).TrimEnd('}'), System.Globalization.CultureInfo.InvariantCulture), span - 0.05f, span + 0.05f);
 
             Look(-90);
             Engine.Run(0.3f);

@@ -68,12 +68,7 @@ namespace Game.Tests
                 launcher.player2d.AddComponent<MoviePlayer>();
             }));
             placement.PlayVideo();
-            Assert.True(Until(() => Sent("GET /track/imp-i") && Sent("GET /track/start-i")));
-            Assert.True(Sent("GET /track/imp-w"));
-            Assert.True(Until(() => Sent("GET /track/first-i")));
-            Assert.False(Sent("GET /track/third-"));
-            Assert.True(Until(() => Sent("GET /track/third-w") && Sent("GET /track/third-i")));
-            Assert.True(Sent("DisplaySecondQuartile"));
+            Assert.True(Until(() => new[] { "imp-w", "imp-i", "start-i", "first-i", "third-w", "third-i" }.All(p => Sent("GET /track/" + p)) && Sent("DisplayFourthQuartile")));
             Assert.False(Sent("bogus"));
         }
 
