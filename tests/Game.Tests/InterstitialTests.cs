@@ -104,10 +104,11 @@ namespace Game.Tests
         public void Playing_a_360_video_reports_impression_and_quartiles_then_frees_the_unit_and_returns()
         {
             Scenes(Flat.Replace(",\"clickthroughUrl\":\"http://sponsor.example/\"", "").Replace("video2d", "video3d"));
+            Serve("next.mp4", Mp4(1000));
+            Assert.True(Until(() => Requests("/ad.mp4").Any()));
+            Serve("placements/menu-video.json", Flat.Replace("ad.mp4", "next.mp4"));
             Assert.True(Until(() => placement.VideoIsReady));
             InterstitialAdUnit unit = AdManager.Instance.activeInterstitialAdUnits[0];
-            Serve("placements/menu-video.json", Flat.Replace("ad.mp4", "next.mp4"));
-            Serve("next.mp4", Mp4(1000));
             placement.PlayVideo();
             Engine.Frame();
             Assert.Equal("QuarafenPlayer", SceneManager.GetActiveScene().name);
