@@ -71,7 +71,7 @@ namespace UnityEngine
         public bool activeInHierarchy => _active && !destroyed && (transform.parent == null ? !isAsset : transform.parent.gameObject.activeInHierarchy);
 
         public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, Engine.creatingAssets) { }
+        public GameObject(string name) : this(name, false) { }
         GameObject(string name, bool asset)
         {
             this.name = name;

@@ -131,20 +131,15 @@ namespace UnityEngine
                 }
             }
             if (!parts.Any(p => p.Value.Count > 0)) return null;
-            Engine.creatingAssets = true;
-            try
+            GameObject root = GameObject.CreatePrefab(assetName);
+            foreach (var part in parts.Where(p => p.Value.Count > 0))
             {
-                var root = new GameObject(assetName);
-                foreach (var part in parts.Where(p => p.Value.Count > 0))
-                {
-                    var child = new GameObject(part.Key);
-                    child.transform.SetParent(root.transform, false);
-                    child.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = part.Key, vertices = part.Value.ToArray() };
-                    child.AddComponent<MeshRenderer>();
-                }
-                return root;
+                GameObject child = GameObject.CreatePrefab(part.Key);
+                child.transform.SetParent(root.transform, false);
+                child.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = part.Key, vertices = part.Value.ToArray() };
+                child.AddComponent<MeshRenderer>();
             }
-            finally { Engine.creatingAssets = false; }
+            return root;
         }
 
         static float Parse(string s) => float.Parse(s, CultureInfo.InvariantCulture);
