@@ -10,6 +10,7 @@ using Quarafen.Internal;
 using TeamUtility.IO;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -18,7 +19,7 @@ static class Host
     static readonly Dictionary<string, Toggle> toggles = new Dictionary<string, Toggle>();
     static readonly Dictionary<string, Button> buttons = new Dictionary<string, Button>();
     static InterstitialPlacement menuAd;
-    static GameObject player;
+    static GameObject player, copy;
 
     static void Main(string[] args)
     {
@@ -57,7 +58,12 @@ static class Host
             case "button": buttons[w[1]].onClick.Invoke(); break;
             case "pause": Engine.Pause(w[1] == "on"); break;
             case "quit": Application.Quit(); break;
-            default: throw new ArgumentException("commands: wait S, key K, tap, look PITCH YAW, axis NAME V, toggle NAME on|off, button NAME, pause on|off, quit");
+            case "kill":
+                player.GetComponent<PlayerDie>().KillMe();
+                // The ClientRpc reaches the other client's copy too.
+                typeof(PlayerDie).GetMethod("RpcDisablePlayer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(copy.GetComponent<PlayerDie>(), null);
+                break;
+            default: throw new ArgumentException("commands: wait S, key K, tap, look PITCH YAW, axis NAME V, toggle NAME on|off, button NAME, pause on|off, kill, quit");
         }
         Engine.Frame();
     }
@@ -80,8 +86,10 @@ static class Host
             s += string.Format(" pos={0} walking={1} held={2} parts={3} text=\"{4}\" alpha={5:F1}", player.transform.position,
                 player.GetComponent<CardboardController>().isWalking ? "yes" : "no", hold.heldItem != null ? hold.heldItem.name : "-",
                 GameManager.instance != null ? GameManager.instance.partsCollected : 0, text.progress.text, text.canvas.GetComponent<CanvasGroup>().alpha);
+            Vector3 otherHead = copy.transform.Find("Head").localEulerAngles;
+            s += string.Format(" other={0} otherHead={1:F0},{2:F0} otherShown={3}", copy.transform.position, otherHead.x, otherHead.y, copy.activeInHierarchy ? "yes" : "no");
         }
-        if (Reticle.instance != null) s += " reticle=" + (Reticle.instance.notRendered ? "no" : "yes");
+        if (Reticle.instance != null) s += " reticle=" + (!Reticle.instance.gameObject.activeInHierarchy || Reticle.instance.notRendered ? "no" : "yes");
         if (menuAd != null) s += " adReady=" + (menuAd.VideoIsReady ? "yes" : "no");
         return s;
     }
@@ -103,6 +111,18 @@ static class Host
         go.tag = "MainCamera";
         return go.AddComponent<Camera>();
     }
+
+    /// <summary>What the player prefab carries for the network: head, body and the three sync scripts.</summary>
+    static void NetworkPlayer(GameObject p, GameObject head, GameObject body)
+    {
+        var die = p.AddComponent<PlayerDie>();
+        die.head = head; die.body = body;
+        SetPrivate(p.AddComponent<PlayerSyncPosition>(), "myTransform", p.transform);
+        SetPrivate(p.AddComponent<PlayerSyncRotation>(), "camTransform", head.transform);
+    }
+
+    static void SetPrivate(object target, string field, object value) =>
+        target.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(target, value);
 
     static GameObject Cube(string name, Vector3 position, float size, Action<GameObject> setup = null, Transform parent = null) => Make(name, position, g =>
     {
@@ -160,13 +180,17 @@ static class Host
             var walk = p.AddComponent<CardboardController>();
             walk.head = head; walk.body = body.transform; walk.speed = 2; walk.walkWhenLookDown = true; walk.thresholdAngle = 30;
             walk.hasSound = true; walk.lFoot = new[] { new AudioClip("footstep-left") }; walk.rFoot = new[] { new AudioClip("footstep-right") };
-            typeof(CardboardController).GetField("anim", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(walk, body.GetComponent<Animator>());
+            SetPrivate(walk, "anim", body.GetComponent<Animator>());
             var interact = p.AddComponent<PlayerInteract>();
             interact.CameraFacing = cam; interact.mask = 1 << 8;
             p.AddComponent<PlayerHoldObj>().holdPos = holdPos;
             var text = p.AddComponent<PlayerProgressText>();
             text.canvas = canvas; text.progress = canvas.GetComponent<Text>(); text.head = head.transform; text.textPos = textPos;
+            NetworkPlayer(p, head, body);
         });
+        // The copy of this player that one other connected client sees.
+        copy = Make("Player (other client)", Vector3.zero, p => NetworkPlayer(p, Make("Head", new Vector3(0, 1.6f, 0), null, p.transform), Make("Body", Vector3.zero, null, p.transform)));
+        NetworkRelay.AddPlayer(player, true, copy);
         int n = 0;
         foreach (Vector3 at in new[] { new Vector3(0, 1.2f, 4), new Vector3(6, 1.2f, 0), new Vector3(-6, 1.2f, 0), new Vector3(0, 1.2f, 10) })
             Cube("Part" + ++n, at, 0.5f, g => { g.tag = "Interactable"; g.layer = 8; g.AddComponent<Rigidbody>().isKinematic = true; g.AddComponent<MainItem>().player = player; g.GetComponent<MainItem>().rotSpeed = 30; });
