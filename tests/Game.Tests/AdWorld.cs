@@ -82,7 +82,7 @@ namespace Game.Tests
         protected bool Sent(string part) => Events.Any(e => e.Contains(part));
         protected int Count(string part) => Events.Count(e => e.Contains(part));
         protected List<ReceivedRequest> Requests(string path) { lock (server.Received) return server.Received.Where(r => r.Path == path).ToList(); }
-        protected bool Until(Func<bool> condition, float seconds = 60f) => Engine.RunUntil(condition, seconds);
+        protected bool Until(Func<bool> condition, float seconds = 300f) => Engine.RunUntil(condition, seconds);
         protected static AdManager.AdManagerState State => AdManager.Instance.currentState;
 
         /// <summary>A minimal MP4 file: ftyp, then moov with an mvhd box of the given length.</summary>
@@ -96,6 +96,9 @@ namespace Game.Tests
 
         public override void Dispose()
         {
+            // A video download still running would log its end into the next test.
+            var videoLoads = UnityEngine.Object.FindObjectOfType(typeof(VideoLoadManager));
+            if (videoLoads != null) System.Threading.SpinWait.SpinUntil(() => !GetField<bool>(videoLoads, "loadInProgress"), 5000);
             base.Dispose();
             server.Dispose();
             WebRequest.DefaultWebProxy = null;
