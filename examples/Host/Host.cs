@@ -228,7 +228,7 @@ static class Host
             MainCamera(g);
             g.AddComponent<GazeSelector>().enabled = false;
             var launcher = g.AddComponent<InterstitialLauncher>();
-            launcher.reticle = Make("Reticle", new Vector3(0, 0, 2), r => r.SetActive(false), g.transform);
+            launcher.reticle = Make("Reticle", new Vector3(0, 0, 2), null, g.transform);
             launcher.reticle.SetActive(false);
             launcher.cta2dButton = cta2d;
             launcher.cta360Button = cta360;
