@@ -188,7 +188,7 @@ public class CardboardController : MonoBehaviour
         else if (walkWhenLookDown && walkWhenTriggered && isWalking)
         {
 
-            if (head.transform.eulerAngles.x >= thresholdAngle && head.transform.eulerAngles.x >= RIGHT_ANGLE)
+            if (head.transform.eulerAngles.x <= thresholdAngle || head.transform.eulerAngles.x >= RIGHT_ANGLE)
             {
                 isWalking = false;
             }

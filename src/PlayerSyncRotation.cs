@@ -90,7 +90,7 @@ public class PlayerSyncRotation : NetworkBehaviour {
 
             //If we are close enough, remove it from the list and lerp to the next one
             Vector3 camRot = camTransform.localEulerAngles;
-            if (Mathf.Abs(camRot.x - syncCamRotList[0].x) < closeEnough ||
+            if (Mathf.Abs(camRot.x - syncCamRotList[0].x) < closeEnough &&
                 Mathf.Abs(camTransform.localEulerAngles.y - syncCamRotList[0].y) < closeEnough) {
                 // At most one queued rotation is consumed per frame.
                 syncCamRotList.RemoveAt(0);

@@ -61,8 +61,9 @@ public class Reticle : MonoBehaviour {
         }
         else {
             // RaycastHit is a struct, so this sets only the local copy. It places the reticle near
-            // the far plane, and the renderer keeps its previous state.
+            // the far plane, where nothing usable is targeted, so it is hidden.
             hit.distance = CameraFacing.farClipPlane * .95f; //if no object, to the end of screen
+            rendr.enabled = false;
         }
 
         //change reticle position

@@ -28,6 +28,12 @@ public class SampleGazeSelection : MonoBehaviour {
 		{
 			if (_trigger == null || hit.collider.gameObject != _trigger.gameObject)
 			{
+				// Moving to another object starts the gaze over and resets the trigger left behind.
+				if (_trigger != null)
+				{
+					_trigger.Reset();
+				}
+				_elapsedGazeTime = 0.0f;
 				_trigger = hit.collider.gameObject.GetComponent<SampleTrigger>();
 			}
 		} 

@@ -108,14 +108,17 @@ namespace Fungus
 				{
 					if (TimeExecuteRepeat == false)
 					{
-						if (timeCounter >= TimeExecuteRepeatFrequency)
+						// A start time still to come keeps the handler alive until it has fired.
+						if (timeCounter >= TimeExecuteRepeatFrequency && TimeExecuteStartAfter <= 0)
 						{
 							EndExecution(); // done with handler
 						}
 					}
 					else
 					{
-						if (timeCounter % TimeExecuteRepeatFrequency == 0)
+						// Fires on each frame whose delta carries the counter past a multiple of
+						// the frequency.
+						if (Math.Floor(timeCounter / TimeExecuteRepeatFrequency) > Math.Floor((timeCounter - delta) / TimeExecuteRepeatFrequency))
 						{
 							result |= true;
 							// Update execution

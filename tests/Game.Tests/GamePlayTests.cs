@@ -125,6 +125,9 @@ namespace Game.Tests
             Engine.Tap();
             Engine.Frame();
             Assert.True(walker.isWalking);
+            Look(0, 0);
+            Engine.Frame();
+            Assert.False(walker.isWalking);
         }
 
         [Fact]
@@ -251,7 +254,7 @@ namespace Game.Tests
             Engine.Frame();
             Look(-80, 0);
             Engine.Frame();
-            Assert.False(reticle.notRendered);
+            Assert.True(reticle.notRendered);
             Assert.Equal(950f, Vector3.Distance(reticle.transform.position, head.transform.position), 0);
         }
 

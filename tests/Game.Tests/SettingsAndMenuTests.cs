@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text;
 using Fungus;
 using TeamUtility.IO;
@@ -118,6 +119,18 @@ namespace Game.Tests
             Assert.True(timed.HandleTimeBasedEntry(0.3f));
             Assert.True(timed.IsUpdateBasedExecution());
             Assert.Equal(1UL, timed.GetOperationId());
+
+            var every = Build("Every", go => go.AddComponent<ExecuteHandler>().TimeExecuteRepeat = true).GetComponent<ExecuteHandler>();
+            Assert.Equal(10, Enumerable.Range(0, 51).Count(_ => every.HandleTimeBasedEntry(0.02f)));
+            var delayed = Build("Delayed", go => go.AddComponent<ExecuteHandler>().TimeExecuteStartAfter = 2f).GetComponent<ExecuteHandler>();
+            int firedOn = 0;
+            for (int frame = 1; frame <= 150 && delayed != null; frame++)
+            {
+                if (delayed.HandleTimeBasedEntry(0.02f)) firedOn = frame;
+                Engine.Frame();
+            }
+            Assert.InRange(firedOn, 100, 101);
+            Assert.True(delayed == null);
         }
     }
 }
