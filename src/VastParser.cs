@@ -74,7 +74,7 @@ public class VastParser
 				continue;
 			}
 
-			XmlNodeList imsLinearList = vastLinear.SelectNodes ("//Tracking");
+			XmlNodeList imsLinearList = vastLinear.SelectNodes (".//Tracking");
 
 			if (imsLinearList != null && imsLinearList.Count > 0) {
 				
@@ -96,14 +96,14 @@ public class VastParser
             // Replaced for each Linear creative. It stays null when no creative has a Linear node,
             // which CheckEventUrls treats as no URLs.
             vastData.clickTrackingUris = new List<string>();
-			XmlNodeList clickTrackings = vastLinear.SelectNodes ("//ClickTracking");
+			XmlNodeList clickTrackings = vastLinear.SelectNodes (".//ClickTracking");
 			if (clickTrackings != null && clickTrackings.Count > 0) {					
 				foreach (XmlNode clickTrackingTag in clickTrackings) {
 					vastData.clickTrackingUris.Add(ParseNodeValue(clickTrackingTag));
 				}
 			}
 
-            XmlNode clickThroughURI = vastLinear.SelectSingleNode("//ClickThrough");
+            XmlNode clickThroughURI = vastLinear.SelectSingleNode(".//ClickThrough");
             if (clickThroughURI != null)
             {
                 vastData.clickThroughUri = ParseNodeValue(clickThroughURI);
@@ -121,8 +121,14 @@ public class VastParser
 				// Unparseable or missing values leave duration and skipOffset at zero.
 				TimeSpan.TryParse (durationString, out duration);
 
-				float skipOffset;
-				float.TryParse (skipOffsetString, out skipOffset);
+				// The skip offset is kept in seconds; VAST gives it as HH:MM:SS(.mmm) or as a
+				// percentage of the duration.
+				float skipOffset = 0;
+				TimeSpan skipTime;
+				if (skipOffsetString.EndsWith ("%") && float.TryParse (skipOffsetString.TrimEnd ('%'), out skipOffset))
+					skipOffset = skipOffset / 100f * (float)duration.TotalSeconds;
+				else if (TimeSpan.TryParse (skipOffsetString, out skipTime))
+					skipOffset = (float)skipTime.TotalSeconds;
 				// Relative path, so only this creative's files are read; all of them share the
 				// Linear's duration and skip offset.
 				XmlNodeList vastMediaFileList = vastCreative.SelectNodes ("Linear/MediaFiles/MediaFile");

@@ -56,22 +56,24 @@ namespace Quarafen
 			var project = new PBXProject ();
 			project.ReadFromFile (projectPath); 
 			string nativeTargetId = project.TargetGuidByName (PBXProject.GetUnityTargetName ());
+			// The ids come from the built project that was just read.
+			string releaseConfigId = project.BuildConfigByName (project.ProjectGuid (), "Release");
 
-			Debug.Log ("[Unityship] Adding build setting build step for Build Config:" + BUILD_CONFIG_RELEASE_ID);
+			Debug.Log ("[Unityship] Adding build setting build step for Build Config:" + releaseConfigId);
 			// use the non-debug build config settings to create a settings file
 			UnityshipConfig unityshipConfig = projectPath.AddUnityshipEnvFileBuildStep 
-				(project, BUILD_CONFIG_RELEASE_ID, nativeTargetId);
+				(project, releaseConfigId, nativeTargetId);
 
 			QuarafenLogger.LogInfo("[Unityship] Adding AppGroup to Entitlements");
-			QuarafenBuildProcessor.AddAppGroupsToEntitlements (project, nativeTargetId, unityshipConfig.AppGroupIdentifier);
+			QuarafenBuildProcessor.AddAppGroupsToEntitlements (project, nativeTargetId, unityshipConfig.AppGroupIdentifier, pathToBuiltProject);
 
 			QuarafenLogger.LogInfo("[Unityship] Add System Frameworks");
-			project.AddFrameworkToProject (TARGET_ID, BASE_SYSTEM_FRAMEWORK, false);
-			project.AddFrameworkToProject (TARGET_ID, CORE_MEDIA_FRAMEWORK, false);
-			project.AddFrameworkToProject (TARGET_ID, CORE_VIDEO_FRAMEWORK, false);
-			project.AddFrameworkToProject (TARGET_ID, TVML_FORMATION_FRAMEWORK, false);
-			project.AddFrameworkToProject (TARGET_ID, AD_SUPPORT_FRAMEWORK, false);
-            project.AddFrameworkToProject(TARGET_ID, VIDEO_TO_BOX8_LIBRARY, false);
+			project.AddFrameworkToProject (nativeTargetId, BASE_SYSTEM_FRAMEWORK, false);
+			project.AddFrameworkToProject (nativeTargetId, CORE_MEDIA_FRAMEWORK, false);
+			project.AddFrameworkToProject (nativeTargetId, CORE_VIDEO_FRAMEWORK, false);
+			project.AddFrameworkToProject (nativeTargetId, TVML_FORMATION_FRAMEWORK, false);
+			project.AddFrameworkToProject (nativeTargetId, AD_SUPPORT_FRAMEWORK, false);
+            project.AddFrameworkToProject(nativeTargetId, VIDEO_TO_BOX8_LIBRARY, false);
 
             project.WriteToFile (projectPath);
 			QuarafenLogger.LogInfo("[Unityship] Updating XCode project SUCCESS");
@@ -83,15 +85,18 @@ namespace Quarafen
 		/// <param name="project">Project.</param>
 		/// <param name="targetId">Target identifier.</param>
 		/// <param name="appGroupName">App group name.</param>
-		private static void AddAppGroupsToEntitlements (PBXProject project, string targetId, string appGroupName)
+		/// <param name="pathToBuiltProject">The built Xcode project's folder, which holds the entitlements file.</param>
+		private static void AddAppGroupsToEntitlements (PBXProject project, string targetId, string appGroupName, string pathToBuiltProject)
 		{
 			project.AddCapability (targetId, PBXCapabilityType.AppGroups); // Create entitlements
 			string entitlementFileName = project.GetEntitlementFilename (targetId);
 			var entitlements = new PlistDocument ();
-			var entitlementsPath = Path.Combine (Application.dataPath, "Unityship", "Editor", entitlementFileName);
+			var entitlementsPath = Path.Combine (pathToBuiltProject, entitlementFileName);
 			QuarafenLogger.Log (QuarafenLoggerType.All, "[Unityship] Adding AppGroups entitlement");
 
-			entitlements.ReadFromFile (entitlementsPath);
+			// A project without entitlements yet gets a new file.
+			if (File.Exists (entitlementsPath))
+				entitlements.ReadFromFile (entitlementsPath);
 			var appGroup = new PlistElementArray ();
 			appGroup.AddString (appGroupName);
 			entitlements.root.SetElement ("com.apple.security.application-groups", appGroup); 

@@ -83,21 +83,48 @@ namespace Game.Tests
             Assert.False(placement.VideoIsReady);
 
             Serve("empty.mp4", new byte[0]);
-            Assert.Equal(AdUnit.AdUnitState.Error, new BackgroundLoadProbe("http://cdn.quarafen.example/empty.mp4").Run(this));
+            var empty = Load("empty.mp4");
+            Until(() => Ended(empty));
+            Assert.Equal(AdUnit.AdUnitState.Error, empty.currentState);
         }
 
-        /// <summary>Runs one video unit of its own through the loader and reports where it ends.</summary>
-        class BackgroundLoadProbe
+        /// <summary>A video unit of its own, run through the loader.</summary>
+        static InterstitialAdUnit Load(string file)
         {
-            readonly string url;
-            public BackgroundLoadProbe(string url) { this.url = url; }
-            public AdUnit.AdUnitState Run(InterstitialTests t)
-            {
-                var unit = new InterstitialAdUnit("probe");
-                unit.LoadData(new AdUnitInfo(PlacementType.Interstitial, "probe", "video2d", "", "", url, null));
-                t.Until(() => unit.currentState == AdUnit.AdUnitState.Error || unit.currentState == AdUnit.AdUnitState.Ready);
-                return unit.currentState;
-            }
+            var unit = new InterstitialAdUnit("probe");
+            unit.LoadData(new AdUnitInfo(PlacementType.Interstitial, "probe", "video2d", "", "", "http://cdn.quarafen.example/" + file, null));
+            return unit;
+        }
+
+        static bool Ended(AdUnit unit) => unit.currentState == AdUnit.AdUnitState.Error || unit.currentState == AdUnit.AdUnitState.Ready;
+
+        [Fact]
+        public void Units_loading_at_once_each_take_their_own_video()
+        {
+            Scenes();
+            Serve("b.mp4", Mp4(500));
+            Assert.True(Until(() => AdManager.Instance.activeInterstitialAdUnits.Count == 2 && AdManager.Instance.activeInterstitialAdUnits[1].fileLocation != null));
+            var earlier = Load("b.mp4");
+            Assert.True(Until(() => Ended(earlier)));
+            var a = Load("ad.mp4");
+            var b = Load("b.mp4");
+            Assert.True(Until(() => Ended(a) && Ended(b)));
+            Assert.Equal(earlier.fileLocation, b.fileLocation);
+            Assert.NotEqual(a.fileLocation, b.fileLocation);
+        }
+
+        [Fact]
+        public void A_placement_gone_before_start_up_ends_leaves_its_id_to_the_next_scene()
+        {
+            Scenes();
+            Engine.Frame();
+            InterstitialPlacement next = null;
+            Engine.RegisterScene("Garage", () => next = Build("Placement", go => go.AddComponent<InterstitialPlacement>().placementId = "menu-video").GetComponent<InterstitialPlacement>());
+            SceneManager.LoadScene("Garage");
+            Assert.True(Until(() => State == AdManager.AdManagerState.Validated));
+            Engine.Frame();
+            Assert.True(next.gameObject.activeSelf);
+            Assert.True(Until(() => next.VideoIsReady));
         }
 
         [Fact]

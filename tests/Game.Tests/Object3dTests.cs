@@ -82,6 +82,12 @@ namespace Game.Tests
             Assert.True(Until(() => Logged("Acquired asset came back null")));
             Assert.Null(ModelOf(middle));
             Assert.True(middle.transform.Find("Default").gameObject.activeSelf);
+
+            System.IO.File.Delete(System.IO.Path.Combine(adData, "placements", "middle.json"));
+            middle.PrefetchNextAd();
+            Assert.True(Until(() => Logged("Invalid placement ID: [middle]")));
+            var queues = GetField<System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<Object3dAdUnit>>>(AdManager.Instance, "object3dAdUnitQueuesByPlacementId");
+            Assert.NotNull(Assert.Single(queues["middle"]).info);
         }
 
         [Fact]
@@ -182,11 +188,13 @@ namespace Game.Tests
             Look(90);
             Engine.Frame();
             Assert.Equal(0f, fill.fillAmount);
+            Assert.True(Until(() => Count("LeaveView") == 1));
             Look(0);
             Engine.Run(1.52f);
             Engine.Frame();
             Assert.True(first == null);
             Assert.True(Until(() => ModelOf(middle) != null));
+            Assert.True(Until(() => Count("LeaveView") == 2));
         }
     }
 }

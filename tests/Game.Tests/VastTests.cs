@@ -73,6 +73,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void A_failed_VAST_request_frees_the_placement_for_a_new_unit()
+        {
+            InterstitialPlacement placement = Placement("http://cdn.quarafen.example/gone.xml");
+            Assert.True(Until(() => Logged("Error request vast data")));
+            placement.EnqueueVideo();
+            Assert.True(Until(() => Requests("/placement").Count == 2));
+            Assert.False(Logged("already has the maximum number of ad units"));
+        }
+
+        [Fact]
+        public void Each_linear_creative_is_read_on_its_own_with_its_skip_offset_in_seconds()
+        {
+            string Linear(string skip, string name) => "<Creative><Linear skipoffset=\"" + skip + "\"><Duration>00:00:10</Duration><TrackingEvents><Tracking event=\"start\">" + T + name +
+                "</Tracking></TrackingEvents><VideoClicks><ClickThrough>http://sponsor.example/" + name + "</ClickThrough><ClickTracking>" + T + "click-" + name + "</ClickTracking></VideoClicks>" +
+                "<MediaFiles>" + Media("http://cdn.quarafen.example/" + name + ".mp4", "video/mp4", 900, 1280) + "</MediaFiles></Linear></Creative>";
+            VastData vast = VastParser.Parse("<VAST version=\"3.0\"><Ad><InLine><Creatives><Creative><CompanionAds><Companion><TrackingEvents><Tracking event=\"creativeView\">" + T +
+                "companion</Tracking></TrackingEvents></Companion></CompanionAds></Creative>" + Linear("00:00:02.500", "a") + Linear("25%", "b") + "</Creatives></InLine></Ad></VAST>");
+            Assert.False(vast.trackingUris.ContainsKey(VastEventType.CreativeView));
+            Assert.Equal(T + "a", vast.trackingUris[VastEventType.Start]);
+            Assert.Equal(new[] { T + "click-b" }, vast.clickTrackingUris);
+            Assert.Equal("http://sponsor.example/b", vast.clickThroughUri);
+            Assert.Equal(new[] { 2.5f, 2.5f }, vast.mediaFiles.Select(m => m.skipOffset));
+        }
+
+        [Fact]
         public void No_usable_media_file_pings_the_error_urls_and_fails_the_unit()
         {
             Serve("inline.xml", Inline(Media("http://cdn.quarafen.example/a.webm", "video/webm", 900, 1280),

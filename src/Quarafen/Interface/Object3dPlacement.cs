@@ -81,6 +81,7 @@ namespace Quarafen.Interface
 
 			// This is to automagically scale and collider up the model that was created
 			Bounds allBounds = new Bounds();
+			bool hasBounds = false;
 			MeshRenderer meshRenderer;
 
 			for(int i = 0; i < renderers.Length; i++)
@@ -102,10 +103,14 @@ namespace Quarafen.Interface
 				}
 
 				Bounds meshBounds = meshFilter.sharedMesh.bounds;
-				// The new Bounds starts at the origin with zero size, so the combined bounds
-				// always include the origin. Mesh bounds are in local space, ignoring child
-				// transforms.
+				// The first mesh's bounds start the combined bounds, so the origin is included only
+				// when a mesh covers it. Mesh bounds are in local space, ignoring child transforms.
+				if (!hasBounds)
+				{
+					allBounds = meshBounds;
+				}
 				allBounds.Encapsulate(meshBounds);
+				hasBounds = true;
 
 				Vector3 meshSize = meshBounds.max - meshBounds.min;
 

@@ -58,6 +58,12 @@ namespace Quarafen.Interface
 			AdManager.Instance.StateChanged += HandleAdManagerStateChange;
 		}
 
+		void OnDestroy()
+		{
+			// A placement gone before the manager settles must not be called back.
+			AdManager.Instance.StateChanged -= HandleAdManagerStateChange;
+		}
+
 		protected void DeactivatePlacement()
 		{
 			this.gameObject.SetActive(false);

@@ -309,10 +309,10 @@ namespace Quarafen.Internal
                 /// object3dAd
                 if (Instance.object3dAdUnitQueuesByPlacementId.ContainsKey(placementId))
                 {
-                    // First throws InvalidOperationException if no queued unit has this placement
-                    // id.
+                    // Responses are matched to units in queue order (see LoadAdUnitInfo), so the
+                    // failed unit is the first one still without info; First throws if there is none.
                     Instance.object3dAdUnitQueuesByPlacementId[placementId].Remove(
-                    Instance.object3dAdUnitQueuesByPlacementId[placementId].First<Object3dAdUnit>(o3au => o3au.PlacementId == placementId));
+                    Instance.object3dAdUnitQueuesByPlacementId[placementId].First<Object3dAdUnit>(o3au => o3au.info == null));
                 }
                 else
                 {

@@ -128,9 +128,9 @@ namespace Quarafen.Internal
 		{
 			bytesReceived = args.BytesReceived;
 			totalBytesToReceive = args.TotalBytesToReceive;
-			// TotalBytesToReceive can be -1 or 0 when the server sends no length, which yields a
-			// negative or non-finite progress value.
-			loadProgress = (float) bytesReceived/totalBytesToReceive;
+			// TotalBytesToReceive can be -1 or 0 when the server sends no length; progress then
+			// stays 0.
+			loadProgress = totalBytesToReceive > 0 ? (float) bytesReceived/totalBytesToReceive : 0;
 		}
 
 		// Handler: complete

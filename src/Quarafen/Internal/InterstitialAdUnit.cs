@@ -103,8 +103,7 @@ namespace Quarafen.Internal
 
         protected override void AcquireAsset()
         {
-            // Subscribes to shared manager events; only the completion handler unsubscribes, so
-            // after an error the handlers stay attached.
+            // Subscribes to shared manager events; the completion and error handlers unsubscribe.
             Singleton<VideoLoadManager>.Instance.OnVideoLoadProgress += HandleLoadProgress;
             Singleton<VideoLoadManager>.Instance.OnVideoLoadComplete += HandleLoadComplete;
             Singleton<VideoLoadManager>.Instance.OnVideoLoadError += HandleLoadError;
@@ -118,6 +117,12 @@ namespace Quarafen.Internal
 
         public void HandleLoadComplete(string fileLocation)
         {
+            // The manager's events are shared by all loading units, so a unit takes only the file
+            // of its own source URL.
+            if (fileLocation != FileManager.GetFileLocation(QuarafenUtils.GetMd5Hash(SourceUrl)))
+            {
+                return;
+            }
             QuarafenLogger.LogInfo("Video load complete. File location: "+fileLocation);
             Singleton<VideoLoadManager>.Instance.OnVideoLoadProgress -= HandleLoadProgress;
             Singleton<VideoLoadManager>.Instance.OnVideoLoadComplete -= HandleLoadComplete;
@@ -131,6 +136,9 @@ namespace Quarafen.Internal
         public void HandleLoadError()
         {
             // Error does nothing in SetState, so the unit simply stops advancing.
+            Singleton<VideoLoadManager>.Instance.OnVideoLoadProgress -= HandleLoadProgress;
+            Singleton<VideoLoadManager>.Instance.OnVideoLoadComplete -= HandleLoadComplete;
+            Singleton<VideoLoadManager>.Instance.OnVideoLoadError -= HandleLoadError;
             SetState(AdUnitState.Error);
         }
 

@@ -94,8 +94,8 @@ namespace Quarafen.Internal
 
             var player = playerGo.GetComponentInChildren<MoviePlayer>();
             
-            // If initialization throws, the VAST error event is sent, but the handlers below are
-            // still subscribed and the impression is still reported.
+            // If initialization throws, the VAST error event is sent and the game goes back to the
+            // previous scene, with no handlers subscribed and no impression reported.
             try {
                 player.InitializeMovie(playOperationInfo.adUnit.fileLocation);
             } catch (Exception e) {
@@ -104,6 +104,8 @@ namespace Quarafen.Internal
                 {
                     RemoteConnectionManager.SubmitVastEvent(new VastErrorEvent(playOperationInfo.adUnit.info.vastAdData));
                 }
+                SceneManager.LoadScene(playOperationInfo.returningScene);
+                return;
             }
 
             // These are static events, so each handler unsubscribes itself after firing once;

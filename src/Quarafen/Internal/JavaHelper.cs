@@ -85,7 +85,7 @@ namespace Quarafen.Internal {
             AndroidJavaClass jc9 = new AndroidJavaClass("java.lang.String");
             // Builds a one-element String[] projection holding the DATA column for the query.
             AndroidJavaObject arrayObj = jc8.CallStatic<AndroidJavaObject>("newInstance", jc9, 1);
-            AndroidJavaClass jcMediaStore = new AndroidJavaClass("android.provider.MediaStore.Video.Media");
+            AndroidJavaClass jcMediaStore = new AndroidJavaClass("android.provider.MediaStore$Video$Media");
             AndroidJavaObject dataValue = jcMediaStore.GetStatic<AndroidJavaObject>("DATA");
             jc8.CallStatic("set", arrayObj, 0, dataValue);
 
@@ -94,7 +94,7 @@ namespace Quarafen.Internal {
             // Assumes the query returned at least one row; an empty cursor makes getString fail.
             cursor.Call("moveToFirst");
 
-            AndroidJavaObject columnIndex = cursor.Call<AndroidJavaObject>("getColumnIndexOrThrow", dataValue);
+            int columnIndex = cursor.Call<int>("getColumnIndexOrThrow", dataValue);
             AndroidJavaObject colValue = cursor.Call<AndroidJavaObject>("getString", columnIndex);
             cursor.Call("close");
 

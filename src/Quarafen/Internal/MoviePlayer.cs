@@ -22,9 +22,10 @@ namespace Quarafen.Internal
 
             void onCompletion(AndroidJavaObject mp)
             {
-                // Throws if nothing is subscribed, because the event is invoked without a null
-                // check.
-                OnVideoCompleted.Invoke();
+                if (OnVideoCompleted != null)
+                {
+                    OnVideoCompleted.Invoke();
+                }
             }
         }
         
@@ -194,26 +195,26 @@ namespace Quarafen.Internal
 
                 IssuePluginEvent(MediaSurfaceEventType.Update);
 
-                if (startedVideo)
+                // Quartiles are measured only once the duration is known.
+                if (startedVideo && duration > 0)
                 {
                     var position = mediaPlayer.Call<int>("getCurrentPosition");
 
                     // Because of else-if, at most one quartile fires per frame; a jump past
-                    // several marks reports them over the next few frames. While duration is 0,
-                    // any positive position passes all three checks.
+                    // several marks reports them over the next few frames.
                     if (position > 0.25f * duration && !firstQuarter)
                     {
-                        OnFirstQuarterCompleted();
+                        if (OnFirstQuarterCompleted != null) OnFirstQuarterCompleted();
                         firstQuarter = true;
                     }
                     else if (position > 0.5f * duration && !secondQuarter)
                     {
-                        OnSecondQuarterCompleted();
+                        if (OnSecondQuarterCompleted != null) OnSecondQuarterCompleted();
                         secondQuarter = true;
                     }
                     else if (position > 0.75f * duration && !thirdQuarter)
                     {
-                        OnThirdQuarterCompleted();
+                        if (OnThirdQuarterCompleted != null) OnThirdQuarterCompleted();
                         thirdQuarter = true;
                     }
                 }
@@ -273,11 +274,13 @@ namespace Quarafen.Internal
             QuarafenLogger.LogDebug("Shutting down video");
             IssuePluginEvent(MediaSurfaceEventType.Shutdown);
 
-            // Assumes a MediaPlayer exists; if the object is destroyed before DelayedStartVideo
-            // runs, mediaPlayer is still null here.
-            mediaPlayer.Call("stop");
-            mediaPlayer.Call("release");
-            mediaPlayer = null;
+            // If the object is destroyed before DelayedStartVideo runs, there is no MediaPlayer.
+            if (mediaPlayer != null)
+            {
+                mediaPlayer.Call("stop");
+                mediaPlayer.Call("release");
+                mediaPlayer = null;
+            }
         }
         #endregion
 

@@ -83,6 +83,13 @@ namespace Quarafen.Internal {
         }
 
         public void EndTrackingAdUnit() {
+            // The spans still open for the ending unit are closed first.
+            if (info != null && wasLastVisible) {
+                RemoteConnectionManager.SubmitRemoteEvent(new LeaveViewEvent(info, timeInView));
+            }
+            if (info != null && wasLastGazed) {
+                RemoteConnectionManager.SubmitRemoteEvent(new LeaveGazeEvent(info, timeInGaze));
+            }
             this.info = null;
             this.adUnitGo = null;
             this.renderers = null;

@@ -7,9 +7,12 @@ namespace Quarafen.Internal
         void Awake()
         {
             // Hides the component and removes it as soon as it wakes, in edit mode as well as play
-            // mode.
+            // mode; edit mode allows only an immediate destroy.
             this.hideFlags = HideFlags.HideInInspector;
-            Destroy(this);
+            if (Application.isPlaying)
+                Destroy(this);
+            else
+                DestroyImmediate(this);
         }
     }
 }

@@ -167,6 +167,8 @@ namespace Quarafen.Internal
         public void TerminateAllConnections()
         {
             StopAllCoroutines();
+            // A bundle load stopped here never clears the gate itself.
+            loadFromCacheCoroutine = null;
         }
 
         private IEnumerator StartPrefabAcquisition(string adId, string url, DownloadHandler callback)
@@ -223,8 +225,10 @@ namespace Quarafen.Internal
                     if (cachedAssets[urlMd5] == null)
                     {
                         prefab = null;
-                        // These early exits clear the gate and report the failure with a null
-                        // prefab.
+                        // These early exits release the download, clear the gate and report the
+                        // failure with a null prefab.
+                        bundle.Unload(false);
+                        www.Dispose();
                         loadFromCacheCoroutine = null;
                         callback(null);
                         yield break;
@@ -247,6 +251,7 @@ namespace Quarafen.Internal
                 else if (www.error != null)
                 {
                     QuarafenLogger.LogWarning("Error while downloading: " + www.error);
+                    www.Dispose();
                     loadFromCacheCoroutine = null;
                     callback(null);
                     yield break;
@@ -373,20 +378,21 @@ namespace Quarafen.Internal
                 }
                 else
                 {
-                    // An unknown ad type only logs, so the placement gets neither success nor
-                    // failure notice.
                     QuarafenLogger.LogError("[HandleVastDataHandler] The adType returned in vast response is not Wrapper or Inline");                
+                    AdManager.HandleAdUnitFailure(origin.adUnitInfo.placementId);
                 }
             }
             else
             {
                 // A response that fails to parse is retried after a two-second delay against the
                 // original resource URL, not the last wrapper URL, for up to five retries; the
-                // logged attempt number is the count before the increment, starting at 0.
+                // logged attempt number is the count before the increment, starting at 0. The
+                // chain is followed again from the start, so its wrappers are gathered anew.
                 int retryCount = origin.adUnitInfo.vastAdData.retryCount;
                 if (retryCount < 5)
                 {
                     origin.adUnitInfo.vastAdData.retryCount += 1;
+                    origin.adUnitInfo.vastAdData.wrappers.Clear();
                     QuarafenLogger.LogDeveloper(string.Format("Retrying VAST request, Attempt {0}", retryCount));
                     RemoteConnectionManager.Instance.StartCoroutine(RemoteConnectionManager.Instance.DelayedVastRetry(origin.adUnitInfo.resourceUrl, origin.adUnitInfo));
                 }
@@ -410,13 +416,13 @@ namespace Quarafen.Internal
         {
             QuarafenLogger.LogDeveloper("Configuration loaded: " + response.text);
 
-            string convertedJsonText = QuarafenUtils.ConvertDashToCamelCase(response.text);
-            Config configJson = JsonUtility.FromJson<Config>(convertedJsonText);
-
             // JsonUtility returns null on an empty body, so configJson.active throws here and
-            // lands in the catch as a fatal parse failure.
+            // lands in the catch as a fatal parse failure, as malformed JSON does.
             try
             {
+                string convertedJsonText = QuarafenUtils.ConvertDashToCamelCase(response.text);
+                Config configJson = JsonUtility.FromJson<Config>(convertedJsonText);
+
                 if (!configJson.active)
                 {
                     QuarafenLogger.LogWarning("This app has been disabled. Please contact Quarafen customer service to re-enable this app.");
@@ -596,6 +602,7 @@ namespace Quarafen.Internal
         private static void HandleVastRequestError(RemoteResponseData response, RemoteOriginData origin)
         {
             QuarafenLogger.LogError("Error request vast data - " + response.ToString());
+            AdManager.HandleAdUnitFailure(origin.adUnitInfo.placementId);
         }
 
         private string GetStatus(string statusHeader)

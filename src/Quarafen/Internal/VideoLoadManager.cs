@@ -39,21 +39,26 @@ namespace Quarafen.Internal
                 }
             }
 
-            if (_pendingVideoLoadCompleteEvents.Count > 0)
+            // The loader adds completions from its own threads, so the list is locked.
+            lock (_pendingVideoLoadCompleteEvents)
             {
-                if (OnVideoLoadComplete != null)
+                if (_pendingVideoLoadCompleteEvents.Count > 0)
                 {
-                    // Only one completion is delivered per frame, in arrival order.
-                    OnVideoLoadComplete(_pendingVideoLoadCompleteEvents[0]);
+                    if (OnVideoLoadComplete != null)
+                    {
+                        // Only one completion is delivered per frame, in arrival order.
+                        OnVideoLoadComplete(_pendingVideoLoadCompleteEvents[0]);
+                    }
+                    _pendingVideoLoadCompleteEvents.RemoveAt(0);
                 }
-                _pendingVideoLoadCompleteEvents.RemoveAt(0);
             }
 
             if (_pendingVideoLoadError)
             {
-                // No null check here: with no error subscriber this throws every frame, because
-                // the flag is only cleared afterwards.
-                OnVideoLoadError();
+                if (OnVideoLoadError != null)
+                {
+                    OnVideoLoadError();
+                }
                 _pendingVideoLoadError = false;
             }
         }
@@ -69,7 +74,10 @@ namespace Quarafen.Internal
         {
             loadInProgress = false;
             _loader.Stop();     // disconnect all async connections and event handlers
-            _pendingVideoLoadCompleteEvents.Add(fileLocation);
+            lock (_pendingVideoLoadCompleteEvents)
+            {
+                _pendingVideoLoadCompleteEvents.Add(fileLocation);
+            }
         }
 
         void HandleLoadError() 
