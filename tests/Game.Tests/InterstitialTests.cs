@@ -150,6 +150,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void A_movie_plays_to_its_end_with_nothing_listening()
+        {
+            Serve("ad.mp4", Mp4(1000));
+            Build("Player", p => { p.AddComponent<MeshRenderer>(); p.AddComponent<MoviePlayer>(); }).GetComponent<MoviePlayer>().InitializeMovie(Path.Combine(adData, "ad.mp4"));
+            Engine.Run(1.5f);
+            Assert.False(Logged("NullReferenceException"));
+        }
+
+        [Fact]
         public void PlayVideo_goes_straight_back_with_nothing_loaded_and_warns_inside_the_player_scene()
         {
             Scenes();

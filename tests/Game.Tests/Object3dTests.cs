@@ -167,16 +167,17 @@ namespace Game.Tests
             fill = cam.AddComponent<Image>();
             cam.AddComponent<SampleGazeSelection>().fillImage = fill;
             cam.SetActive(true);
-            AdRevolveSampleTrigger trigger = null;
-            Build("Revolve", t =>
+            AdRevolveSampleTrigger Trigger(float x) => Build("Revolve", t =>
             {
-                t.transform.position = new Vector3(0, 0, 2);
+                t.transform.position = new Vector3(x, 0, 2);
                 t.transform.localScale = new Vector3(1, 1, 0.1f);
                 t.AddComponent<BoxCollider>();
-                trigger = t.AddComponent<AdRevolveSampleTrigger>();
-                trigger.buttonText = t.AddComponent<Text>();
-                trigger.object3dControl = middle;
-            });
+                var added = t.AddComponent<AdRevolveSampleTrigger>();
+                added.buttonText = t.AddComponent<Text>();
+                added.object3dControl = middle;
+            }).GetComponent<AdRevolveSampleTrigger>();
+            AdRevolveSampleTrigger trigger = Trigger(0);
+            Trigger(1.5f);
             Assert.Equal("Look Here To\nRevolve Ad", trigger.buttonText.text);
             Assert.NotNull(trigger.GetComponent<Button>());
             Look(90);
@@ -185,6 +186,9 @@ namespace Game.Tests
             Look(0);
             Engine.Run(0.76f);
             Assert.InRange(fill.fillAmount, 0.48f, 0.53f);
+            Look(36.87f);
+            Engine.Frame();
+            Assert.InRange(fill.fillAmount, 0f, 0.05f);
             Look(90);
             Engine.Frame();
             Assert.Equal(0f, fill.fillAmount);
