@@ -16,13 +16,16 @@ namespace UnityEngine
     public class WWW : CustomYieldInstruction, IDisposable
     {
         volatile bool done;
+        // As in Unity, a request is seen as done at the earliest in the frame after it started,
+        // however fast the background fetch ends.
+        readonly int startFrame = Time.frameCount;
         byte[] _bytes;
         string _error;
         readonly Dictionary<string, string> _headers = new Dictionary<string, string>();
 
         public string url { get; }
-        public bool isDone => done;
-        public override bool keepWaiting => !done;
+        public bool isDone => done && Time.frameCount != startFrame;
+        public override bool keepWaiting => !isDone;
         public byte[] bytes => _bytes ?? new byte[0];
         public string text => Encoding.UTF8.GetString(bytes);
         public string error => _error;
