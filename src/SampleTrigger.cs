@@ -1,68 +1,40 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Events;
-using Quarafen.Interface;
 
-public class AdRevolveSampleTrigger : SampleTrigger
-{
-    public Object3dPlacement object3dControl;
+/// <summary>
+/// Base for gaze-selectable buttons. A gaze only fires ButtonPressed while activated is false.
+/// </summary>
+[RequireComponent(typeof(Button))]
+public abstract class SampleTrigger : MonoBehaviour {
+	public Text buttonText;
+	protected Button _button;
+	protected bool _activated;
 
-    protected override void SetButtonText()
-    {
-        buttonText.text = "Look Here To\nRevolve Ad";
-    }
+	public bool activated
+	{
+		get
+		{
+			return _activated;
+		}
+	}
+	
+	/// <summary>
+	/// Subclasses must not define their own Awake, or this one stops running and _button stays
+	/// null.
+	/// </summary>
+	void Awake()
+	{
+		_button = GetComponent<Button>();
 
-    public override void ButtonPressed()
-    {
-        object3dControl.RevolveAd();
-    }
-}
+		SetButtonText();
+	}
 
-public class InterstitialSampleTrigger : SampleTrigger
-{
-    public InterstitialPlacement interstitialControl;
+	protected abstract void SetButtonText();
 
-    private string _buttonMessage;
+	public abstract void ButtonPressed();
 
-    void Start()
-    {
-        // Covers the case where the video finished loading before Start, so the event is not
-        // waited for.
-        if (interstitialControl.VideoIsReady)
-        {
-            HandleVideoReady();
-        }
-        else
-        {
-            interstitialControl.AssetReady += HandleVideoReady;
-        }
-    }
-
-    private void HandleVideoReady()
-    {
-        // Unsubscribing means a later AssetReady event cannot run this handler again.
-        interstitialControl.AssetReady -= HandleVideoReady;
-        buttonText.text = _buttonMessage;
-        _button.interactable = true;
-    }
-
-    /// <summary>
-    /// The button stays disabled until the video is ready. The ready text is held in _buttonMessage
-    /// until HandleVideoReady shows it.
-    /// </summary>
-    protected override void SetButtonText()
-    {
-        buttonText.text = "Video is loading...";
-        _button.interactable = false;
-        _buttonMessage = "Look Here To\nPlay Video";
-    }
-
-    public override void ButtonPressed()
-    {
-        // A press before the video is ready does nothing.
-        if (interstitialControl.VideoIsReady)
-        {
-            interstitialControl.PlayVideo(string.Empty);
-        }
-    }
+	public void Reset()
+	{
+		_activated = false;
+	}
 }
