@@ -14,24 +14,24 @@ namespace Quarafen.Internal {
 
             if (mediaPath.StartsWith("content://")) {
                 try {
-                    AndroidJavaClass jc6 = new AndroidJavaClass("android.net.Uri");
-                    AndroidJavaObject uri = jc6.CallStatic<AndroidJavaObject>("parse", fileToLoad);
+                    AndroidJavaClass uriClass = new AndroidJavaClass("android.net.Uri");
+                    AndroidJavaObject uri = uriClass.CallStatic<AndroidJavaObject>("parse", fileToLoad);
                     fileToLoad = getMediaPathFromContentUri(context, uri);
                 }
-                catch (Exception e14) {
-                    QuarafenLogger.LogError(string.Format ("[JavaHelper] Error Setting Uri from Content Path :{0}", e14.Message));
+                catch (Exception e) {
+                    QuarafenLogger.LogError(string.Format ("[JavaHelper] Error Setting Uri from Content Path :{0}", e.Message));
                 }
             }
 
             try {
-                AndroidJavaClass jc2 = new AndroidJavaClass("android.os.Build$VERSION");
-                AndroidJavaClass jc3 = new AndroidJavaClass("android.os.Build$VERSION_CODES");
-                int sdkIn = jc2.GetStatic<int>("SDK_INT");
-                int honeyCom = jc3.GetStatic<int>("HONEYCOMB");
+                AndroidJavaClass version = new AndroidJavaClass("android.os.Build$VERSION");
+                AndroidJavaClass versionCodes = new AndroidJavaClass("android.os.Build$VERSION_CODES");
+                int sdkInt = version.GetStatic<int>("SDK_INT");
+                int honeycomb = versionCodes.GetStatic<int>("HONEYCOMB");
 
                 // Before Honeycomb the path string is passed directly, with the URI form as a
                 // fallback.
-                if (sdkIn < honeyCom) {
+                if (sdkInt < honeycomb) {
                     try {
                         setMediaPlayerDataSourcePreHoneyComb(mediaPlayer, fileToLoad);
                     }
@@ -44,14 +44,14 @@ namespace Quarafen.Internal {
                     setMediaPlayerDataSourcePostHoneyComb(context, mediaPlayer, fileToLoad);
                 }
             }
-            catch (Exception e2) {
-                QuarafenLogger.LogError("[JavaHelper] Error 2: " + e2);
+            catch (Exception dataSourceError) {
+                QuarafenLogger.LogError("[JavaHelper] Error 2: " + dataSourceError);
                 try {
                     // Used only after the URI route has thrown.
                     setMediaPlayerDataSourceUsingFileDescriptor(mediaPlayer, fileToLoad);
                 }
-                catch (Exception e3) {
-                    QuarafenLogger.LogError("[JavaHelper] Error 3: " + e3);
+                catch (Exception fileDescriptorError) {
+                    QuarafenLogger.LogError("[JavaHelper] Error 3: " + fileDescriptorError);
                 }
             }
         }
@@ -62,9 +62,9 @@ namespace Quarafen.Internal {
         }
 
         private static void setMediaPlayerDataSourcePostHoneyComb(AndroidJavaObject context, AndroidJavaObject mediaPlayer, AndroidJavaObject filePath) {
-            AndroidJavaClass jc4 = new AndroidJavaClass("android.net.Uri");
-            AndroidJavaObject encoded = jc4.CallStatic<AndroidJavaObject>("encode", filePath);
-            AndroidJavaObject uri = jc4.CallStatic<AndroidJavaObject>("parse", encoded);
+            AndroidJavaClass uriClass = new AndroidJavaClass("android.net.Uri");
+            AndroidJavaObject encoded = uriClass.CallStatic<AndroidJavaObject>("encode", filePath);
+            AndroidJavaObject uri = uriClass.CallStatic<AndroidJavaObject>("parse", encoded);
             mediaPlayer.Call("reset");
             mediaPlayer.Call("setDataSource", context, uri);
         }
@@ -81,13 +81,13 @@ namespace Quarafen.Internal {
         }
 
         private static AndroidJavaObject getMediaPathFromContentUri(AndroidJavaObject context, AndroidJavaObject contentUri) {
-            AndroidJavaClass jc8 = new AndroidJavaClass("java.lang.reflect.Array");
-            AndroidJavaClass jc9 = new AndroidJavaClass("java.lang.String");
+            AndroidJavaClass arrayClass = new AndroidJavaClass("java.lang.reflect.Array");
+            AndroidJavaClass stringClass = new AndroidJavaClass("java.lang.String");
             // Builds a one-element String[] projection holding the DATA column for the query.
-            AndroidJavaObject arrayObj = jc8.CallStatic<AndroidJavaObject>("newInstance", jc9, 1);
+            AndroidJavaObject arrayObj = arrayClass.CallStatic<AndroidJavaObject>("newInstance", stringClass, 1);
             AndroidJavaClass jcMediaStore = new AndroidJavaClass("android.provider.MediaStore$Video$Media");
             AndroidJavaObject dataValue = jcMediaStore.GetStatic<AndroidJavaObject>("DATA");
-            jc8.CallStatic("set", arrayObj, 0, dataValue);
+            arrayClass.CallStatic("set", arrayObj, 0, dataValue);
 
             AndroidJavaObject resolver = context.Call<AndroidJavaObject>("getContentResolver");
             AndroidJavaObject cursor = resolver.Call<AndroidJavaObject>("query", contentUri, arrayObj, null, null, null);
