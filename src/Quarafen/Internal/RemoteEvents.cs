@@ -282,13 +282,10 @@ namespace Quarafen.Internal {
     }
 
     public class LeaveGazeEvent : AnalyticsEvent {
-        /// <summary>
-        /// Holds gaze time despite its name; the tracker passes timeInGaze here.
-        /// </summary>
-        public float timeInView = -1f;
+        public float timeInGaze = -1f;
 
-        public LeaveGazeEvent(AdUnitInfo data, float timeInView) : base(data) {
-            this.timeInView = timeInView;
+        public LeaveGazeEvent(AdUnitInfo data, float timeInGaze) : base(data) {
+            this.timeInGaze = timeInGaze;
         }
 
         #region Overrides
@@ -301,7 +298,7 @@ namespace Quarafen.Internal {
 
         protected override QuarafenJson.RemoteEvent CreateJson() {
             var data = base.CreateJson();
-            data.timeMeasured = timeInView;
+            data.timeMeasured = timeInGaze;
             return data;
         }
 
