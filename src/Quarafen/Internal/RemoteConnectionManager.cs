@@ -389,7 +389,7 @@ namespace Quarafen.Internal
                 // logged attempt number is the count before the increment, starting at 0. The
                 // chain is followed again from the start, so its wrappers are gathered anew.
                 int retryCount = origin.adUnitInfo.vastAdData.retryCount;
-                if (retryCount < 5)
+                if (retryCount < VastAdDataCollection.MAX_VAST_RETRIES)
                 {
                     origin.adUnitInfo.vastAdData.retryCount += 1;
                     origin.adUnitInfo.vastAdData.wrappers.Clear();
@@ -398,7 +398,7 @@ namespace Quarafen.Internal
                 }
                 else
                 {
-                    QuarafenLogger.LogInfo(string.Format("Could not fill VAST request after {0} retries.", 5));
+                    QuarafenLogger.LogInfo(string.Format("Could not fill VAST request after {0} retries.", VastAdDataCollection.MAX_VAST_RETRIES));
                     AdManager.HandleAdUnitFailure(origin.adUnitInfo.placementId);
                 }
             }
@@ -629,7 +629,7 @@ namespace Quarafen.Internal
                 _genericHeaders["hmd"] = VRSettings.loadedDeviceName + " | " + VRDevice.model;
             }
             _genericHeaders["platform"] = Application.platform.ToString();
-            _genericHeaders["plugin-version"] = "1.1.0";
+            _genericHeaders["plugin-version"] = AdManager.PLUGIN_VERSION_NUMBER;
             // Gives "true" or "false", since bool.ToString yields "True" or "False".
             _genericHeaders["sandbox"] = AdManager.Instance.sandboxMode.ToString().ToLower();
             _genericHeaders["session-id"] = _sessionId;
