@@ -257,8 +257,7 @@ namespace Quarafen.Internal {
             // Distance at which an object of this diameter still fills pixelSize pixels of screen
             // height. E.g. diameter 2, height 1080, pixelSize 50, fov 60: 2 × 57.3 × 1080 / 3000 ≈
             // 41 units.
-            var maxDistance = diameter * Mathf.Rad2Deg * Screen.height / (pixelSize * cameraSettings.fieldOfView);
-            return maxDistance;
+            return diameter * Mathf.Rad2Deg * Screen.height / (pixelSize * cameraSettings.fieldOfView);
         }
     }
 }

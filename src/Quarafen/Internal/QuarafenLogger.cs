@@ -15,7 +15,7 @@ namespace Quarafen.Internal
         /// </summary>
         public static void LogDeveloper(string message)
         {
-            if ((int)logVerbosity >= (int)Verbosity.Developer)
+            if (logVerbosity >= Verbosity.Developer)
             {
                 message = STANDARD_PREFIX + message;
                 Debug.Log(message);
@@ -25,7 +25,7 @@ namespace Quarafen.Internal
 
         public static void LogDebug(string message)
         {
-            if ((int)logVerbosity >= (int)Verbosity.Debug)
+            if (logVerbosity >= Verbosity.Debug)
             {
                 message = STANDARD_PREFIX + message;
                 Debug.Log(message);
@@ -35,7 +35,7 @@ namespace Quarafen.Internal
 
         public static void LogInfo(string message)
         {
-            if ((int)logVerbosity >= (int)Verbosity.Info)
+            if (logVerbosity >= Verbosity.Info)
             {
                 message = STANDARD_PREFIX + message;
                 Debug.Log(message);
@@ -45,7 +45,7 @@ namespace Quarafen.Internal
 
         public static void LogWarning(string message)
         {
-            if ((int)logVerbosity >= (int)Verbosity.Warn)
+            if (logVerbosity >= Verbosity.Warn)
             {
                 message = STANDARD_PREFIX + message;
                 Debug.LogWarning(message);
@@ -55,7 +55,7 @@ namespace Quarafen.Internal
 
         public static void LogError(string message)
         {
-            if ((int)logVerbosity >= (int)Verbosity.Error)
+            if (logVerbosity >= Verbosity.Error)
             {
                 message = STANDARD_PREFIX + message;
                 Debug.LogError(message);
@@ -65,7 +65,7 @@ namespace Quarafen.Internal
 
         public static void LogFatal(string message)
         {
-            if ((int)logVerbosity >= (int)Verbosity.Fatal)
+            if (logVerbosity >= Verbosity.Fatal)
             {
                 message = STANDARD_PREFIX + message;
                 Debug.LogError(message);

@@ -49,8 +49,7 @@ namespace Quarafen.Internal
 		/// </summary>
 		/// <returns>true if vast data has valid media file specified</returns>
 		public bool ResolveMediaFile() {
-			bool resolved = SelectMediaFile ();
-			return resolved;
+			return SelectMediaFile ();
 		}
 
         private bool SelectMediaFile()
