@@ -56,8 +56,8 @@ public class VastParser
 		vastData.impressionUris = new List<string>();
 		XmlNodeList impressions = vast.SelectNodes (string.Format("{0}/Impression", markupType));
 		if (impressions != null) {
-			foreach (XmlNode imsImpressionNode in impressions) {
-				vastData.impressionUris.Add (ParseNodeValue (imsImpressionNode));
+			foreach (XmlNode impressionNode in impressions) {
+				vastData.impressionUris.Add (ParseNodeValue (impressionNode));
 			}
 		}
 
@@ -74,11 +74,11 @@ public class VastParser
 				continue;
 			}
 
-			XmlNodeList imsLinearList = vastLinear.SelectNodes (".//Tracking");
+			XmlNodeList trackingNodes = vastLinear.SelectNodes (".//Tracking");
 
-			if (imsLinearList != null && imsLinearList.Count > 0) {
+			if (trackingNodes != null && trackingNodes.Count > 0) {
 				
-                foreach (XmlNode vastTracking in imsLinearList) {
+                foreach (XmlNode vastTracking in trackingNodes) {
                     VastEventType eventType = GetTrackingEvent(ParseAttribute(vastTracking, "event"));
                     if (eventType == VastEventType.Unsupported) continue;
                     // The first URL for each event wins; later Tracking nodes with the same event

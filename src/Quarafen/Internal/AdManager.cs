@@ -61,7 +61,7 @@ namespace Quarafen.Internal
         /// <summary>
         /// for within-scene oversight of object3d placements (existence check, proximity check)
         /// </summary>
-        private List<UnityEngine.Transform> sceneObject3dPlacmenets = new List<UnityEngine.Transform>();
+        private List<UnityEngine.Transform> sceneObject3dPlacements = new List<UnityEngine.Transform>();
 
         /// <summary>
         /// this object manages ad loading and unloading, ad retrieval, and configuration data for ad player. it stores data between and during scene changes, meaning 
@@ -116,7 +116,7 @@ namespace Quarafen.Internal
         public static bool TryRegisterObject3dPlacement(UnityEngine.Transform placementTransform)
         {
             Vector3 thisPosition = placementTransform.transform.position;
-            foreach (Transform otherPlacementTransform in Instance.sceneObject3dPlacmenets)
+            foreach (Transform otherPlacementTransform in Instance.sceneObject3dPlacements)
             {
                 Vector3 otherPosition = otherPlacementTransform.transform.position;
                 // Squared distance is compared against the constant directly, so the effective
@@ -131,7 +131,7 @@ namespace Quarafen.Internal
             }
             // The list is rebuilt on every scene load, so spacing is only checked against
             // placements in the current scene.
-            Instance.sceneObject3dPlacmenets.Add(placementTransform);
+            Instance.sceneObject3dPlacements.Add(placementTransform);
             return true;
         }
         
@@ -564,7 +564,7 @@ namespace Quarafen.Internal
             // Placement references from the previous scene are dropped, since their transforms are
             // destroyed on load.
             Instance.sceneInterstitialPlacementsByPlacementId = new Dictionary<string, PlacementAccessor>();
-            Instance.sceneObject3dPlacmenets = new List<Transform>();
+            Instance.sceneObject3dPlacements = new List<Transform>();
         }
 
         internal void OnApplicationPause(bool pauseStatus)
