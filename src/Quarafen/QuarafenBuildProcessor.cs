@@ -25,7 +25,7 @@ namespace Quarafen
 		private static readonly string CORE_VIDEO_FRAMEWORK = "CoreVideo.framework";
 		private static readonly string TVML_FORMATION_FRAMEWORK = "TVMLFormation.framework";
 		private static readonly string AD_SUPPORT_FRAMEWORK = "AdSupport.framework";
-        private static readonly string VIDEO_TO_BOX8_LIBRARY = "libsqlite3.0.tbd";
+        private static readonly string SQLITE3_LIBRARY = "libsqlite3.0.tbd";
 
         static QuarafenBuildProcessor () {
 			// All the changes will be made to the target and the project for both debug and release
@@ -73,7 +73,7 @@ namespace Quarafen
 			project.AddFrameworkToProject (nativeTargetId, CORE_VIDEO_FRAMEWORK, false);
 			project.AddFrameworkToProject (nativeTargetId, TVML_FORMATION_FRAMEWORK, false);
 			project.AddFrameworkToProject (nativeTargetId, AD_SUPPORT_FRAMEWORK, false);
-            project.AddFrameworkToProject(nativeTargetId, VIDEO_TO_BOX8_LIBRARY, false);
+            project.AddFrameworkToProject(nativeTargetId, SQLITE3_LIBRARY, false);
 
             project.WriteToFile (projectPath);
 			QuarafenLogger.LogInfo("[Unityship] Updating XCode project SUCCESS");
